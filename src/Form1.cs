@@ -368,5 +368,57 @@ SET IDENTITY_INSERT dbo.maindet off
                 ProjectData.ClearProjectError();
             }
         }
+
+        // Looks up the row of table whose field equals value and hands back its first four
+        // columns (for maindet: iddet, idfarz, ...). When no row matches, the refs keep what the
+        // caller passed. Errors go up to the caller's catch.
+        public void Getcodes(string table, string field, string value, bool mopt, ref string mcode1, ref string mcode2, ref string mcode3, ref string mcode4)
+        {
+            using (System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(this.conectstr))
+            {
+                conn.Open();
+                System.Data.SqlClient.SqlCommand cmd = conn.CreateCommand();
+                cmd.CommandText = "SELECT * FROM " + table + " WHERE " + field + "=@value";
+                cmd.Parameters.Add("@value", SqlDbType.VarChar).Value = value;
+                using (System.Data.SqlClient.SqlDataReader reader = cmd.ExecuteReader())
+                {
+                    if (reader.Read())
+                    {
+                        mcode1 = reader[0].ToString();
+                        mcode2 = reader[1].ToString();
+                        mcode3 = reader[2].ToString();
+                        mcode4 = reader[3].ToString();
+                    }
+                }
+            }
+        }
+
+        // Runs text with every value as a VarChar parameter named after the column it fills
+        // (values[0] is the first value after text; an empty name fills no column). A value that
+        // nothing has set goes as DBNull. Errors go up to the caller's catch.
+        public void updatemaindet(string text, params object[] values)
+        {
+            string[] names = ",idcompany1,idcompany2,idcompany3,,,fmodel,fnumdim,fnum,fdep,fwid,fhig,fdarb,fprnum,fratpr_r1,fratpr_r2,fratpr_r3,fratpr_r4,fratpr_r5,frat_gomhor,frat_mandob,fqunit1_max,fqunit1_min,fpr_byqu_s,fservice,fchkrased,ftaxp,fexpdate,fpr_spolicy,fpr_rpolicy,fcalcpr_rfromfirst,fqu_tow,fser,fvis,falarm_s,ftxtalarm_s,falarm_w,ftxtalarm_w,fpdis_w,fprcent_w,fefect_w,fpdis_s1,fpdis_s2,fpdis_s3,fpdis_s4,fpdis_s5,fprcent_s,fefect_s,fpotherdis_w,fpotherdis_s,fnote,fshowpr_sd_s,fshowpdis_s,fshowpotherdis_s,fshowpr_sd_w,fshowpdis_w,fshowpotherdis_w,fshowtaxp,fbounsforqu_s,idbranch,iddet,idprogramitems".Split(',');
+            using (System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(this.conectstr))
+            {
+                conn.Open();
+                System.Data.SqlClient.SqlCommand cmd = conn.CreateCommand();
+                cmd.CommandTimeout = 300;
+                cmd.CommandText = text;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    if (Operators.CompareString(names[i], "", false) != 0)
+                        cmd.Parameters.Add("@" + names[i], SqlDbType.VarChar).Value = Information.IsNothing(values[i]) ? DBNull.Value : values[i];
+                }
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        // Saves an error as a line with the time, the place and the message in errors.log beside
+        // the program, not in the database, which is often what failed.
+        public void savrerr(string place, string message)
+        {
+            System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "errors.log"), Conversions.ToString(DateAndTime.Now) + " " + place + " " + message + "\r\n");
+        }
     }
 }

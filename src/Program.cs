@@ -1,0 +1,14 @@
+using System;
+using System.Windows.Forms;
+
+namespace WindowsApplication1
+{
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main()
+        {
+            Application.Run(new Form1());
+        }
+    }
+}
