@@ -105,7 +105,7 @@ namespace WindowsApplication1.Tests
         [Fact]
         public void CheckedEnterIddetSavesTheRowUnderTheChosenIddet()
         {
-            string chosen = (Convert.ToInt64("0" + Query("SELECT MAX(iddet) FROM maindet WHERE @v=@v", "")[0][0]) + 1000).ToString();
+            string chosen = (Convert.ToInt64("0" + Query("SELECT MAX(iddet) FROM maindet", "")[0][0]) + 1000).ToString();
             Form1 form = new Form1();
             form.chkenteriddet.Checked = true;
             string iddet = "kept";
@@ -118,10 +118,10 @@ namespace WindowsApplication1.Tests
         [Fact]
         public void EmptyIdfarzWritesNothing()
         {
-            string before = Query("SELECT COUNT(*) FROM maindet WHERE @v=@v", "")[0][0];
+            string before = Query("SELECT COUNT(*) FROM maindet", "")[0][0];
             string iddet = "kept";
             Assert.Equal(0, Save(new Form1(), "", ref iddet, 1, 3, ""));
-            Assert.Equal(before, Query("SELECT COUNT(*) FROM maindet WHERE @v=@v", "")[0][0]);
+            Assert.Equal(before, Query("SELECT COUNT(*) FROM maindet", "")[0][0]);
             Assert.Equal("kept", iddet);
         }
 
