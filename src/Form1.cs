@@ -162,11 +162,11 @@ namespace WindowsApplication1
                     return;
                 }
 
-                // The connection and command are created once and kept in fields, so every later
-                // call reuses them. Parameters are added only here, which means @minputiddet
-                // exists only if chkenteriddet was checked on this first call. Later calls only
+                // The connection and command are created once the connection opens and are kept
+                // in fields, so every later call reuses them. Parameters are added here, and
+                // @minputiddet on the first call with chkenteriddet checked. Later calls only
                 // change values and CommandText.
-                if (Information.IsNothing(this.Conninsertintomain))
+                if (Information.IsNothing(this.cmdinsertintomain))
                 {
                     this.Conninsertintomain = new System.Data.SqlClient.SqlConnection(this.conectstr);
                     this.Conninsertintomain.Open();
@@ -182,6 +182,8 @@ namespace WindowsApplication1
 
                 if (this.chkenteriddet.Checked)
                 {
+                    if (!this.cmdinsertintomain.Parameters.Contains("@minputiddet"))
+                        this.cmdinsertintomain.Parameters.Add("@minputiddet", SqlDbType.VarChar);
                     this.cmdinsertintomain.Parameters["@minputiddet"].Value = minputiddet;
                     // SQL Server lets only one table per session have IDENTITY_INSERT on, and
                     // these connections stay open between calls. The first OFF clears any state
@@ -229,7 +231,7 @@ SET IDENTITY_INSERT dbo.maindet off
                 // the three units are added at that time, whatever moreunit is. SQL Server accepts
                 // parameters that the text does not reference, so unit 2 and 3 values may be sent
                 // and not used.
-                if (Information.IsNothing(this.Conninsertintomain2))
+                if (Information.IsNothing(this.cmdinsertintomain2))
                 {
                     this.Conninsertintomain2 = new System.Data.SqlClient.SqlConnection(this.conectstr);
                     this.Conninsertintomain2.Open();

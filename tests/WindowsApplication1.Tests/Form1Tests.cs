@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -107,8 +108,9 @@ namespace WindowsApplication1.Tests
         {
             string chosen = (Convert.ToInt64("0" + Query("SELECT MAX(iddet) FROM maindet", "")[0][0]) + 1000).ToString();
             Form1 form = new Form1();
-            form.chkenteriddet.Checked = true;
             string iddet = "kept";
+            Assert.Equal(0, Save(form, Run + "f", ref iddet, 0, 1, ""));
+            form.chkenteriddet.Checked = true;
             Assert.Equal(0, Save(form, Run + "c", ref iddet, 1, 1, chosen));
             Assert.Equal(chosen, iddet);
             Assert.Equal(chosen, Query("SELECT iddet FROM maindet WHERE idfarz=@v", Run + "c")[0][0]);
@@ -139,6 +141,15 @@ namespace WindowsApplication1.Tests
             Assert.Equal("kept", iddet);
             Assert.Empty(Query("SELECT iddet FROM maindet WHERE idfarz=@v", Run + "e"));
             Assert.Contains(" opt_insertintomain_det_units ", File.ReadAllText(log));
+
+            // The database is unreachable on the first call, then back.
+            FieldInfo conectstr = typeof(Form1).GetField("conectstr", BindingFlags.NonPublic | BindingFlags.Instance);
+            Form1 later = new Form1();
+            conectstr.SetValue(later, "Data Source=127.0.0.1,1;Connect Timeout=2;User ID=app;Password=app");
+            Assert.Equal(1, Save(later, Run + "g", ref iddet, 1, 1, ""));
+            conectstr.SetValue(later, ConfigurationManager.ConnectionStrings["conectstr"].ConnectionString);
+            Assert.Equal(0, Save(later, Run + "g", ref iddet, 1, 1, ""));
+            Assert.Equal(Query("SELECT iddet FROM maindet WHERE idfarz=@v", Run + "g")[0][0], iddet);
         }
     }
 }
