@@ -162,11 +162,11 @@ namespace WindowsApplication1
                     return;
                 }
 
-                // The connection and command are created once the connection opens and are kept
-                // in fields, so every later call reuses them. Parameters are added here, and
+                // The connection and command are created once and kept in fields, so every later
+                // call reuses them while the connection stays open. Parameters are added here, and
                 // @minputiddet on the first call with chkenteriddet checked. Later calls only
                 // change values and CommandText.
-                if (Information.IsNothing(this.cmdinsertintomain))
+                if (Information.IsNothing(this.Conninsertintomain) || this.Conninsertintomain.State != ConnectionState.Open)
                 {
                     this.Conninsertintomain = new System.Data.SqlClient.SqlConnection(this.conectstr);
                     this.Conninsertintomain.Open();
@@ -227,11 +227,11 @@ SET IDENTITY_INSERT dbo.maindet off
                 // are passed as strings through Conversions.ToString. Both percentage markers are
                 // fixed to "%".
                 updatemaindet(text, "", this.Gidpersonnew, this.Gidpersonnew2, this.Gidpersonnew3, "", "", this.Gfmodel, Conversions.ToString(this.Gnumdim), Conversions.ToString(this.Gnum), Conversions.ToString(this.Gdep), Conversions.ToString(this.Gwid), Conversions.ToString(this.Ghig), Conversions.ToString(this.Gdarb), "", Conversions.ToString(this.Gratpr_r1), Conversions.ToString(this.Gratpr_r2), Conversions.ToString(this.Gratpr_r3), Conversions.ToString(this.Gratpr_r4), Conversions.ToString(this.Gratpr_r5), Conversions.ToString(this.Grat_gomhor), Conversions.ToString(this.Grat_mandob), Conversions.ToString(this.Gfqunit1_max), Conversions.ToString(this.Gfqunit1_min), false, this.Gservice, this.Gchkrased, Conversions.ToString(this.Gtaxp), this.Gexpdate, this.Gpr_spolicy, this.Gpr_rpolicy, false, this.Gqu_tow, local, false, this.Galarm_s, this.Gftxtalarm_s, this.Galarm_w, "", Conversions.ToString(this.Gpdis_w), "%", this.Gefect_w, Conversions.ToString(this.Gpdis_s1), Conversions.ToString(this.Gpdis_s2), Conversions.ToString(this.Gpdis_s3), Conversions.ToString(this.Gpdis_s4), Conversions.ToString(this.Gpdis_s5), "%", this.Gefect_s, Conversions.ToString(this.Gpotherdis_w), Conversions.ToString(this.Gpotherdis_s), this.Gfnote, this.Gshowpr_sd_s, this.Gshowpdis_s, this.Gshowpotherdis_s, this.Gshowpr_sd_w, this.Gshowpdis_w, this.Gshowpotherdis_w, this.Gshowtaxp, false, idbranch, locald, idprogramitems);
-                // The units connection is opened once, just like the main one. All parameters for
+                // The units connection is kept open, just like the main one. All parameters for
                 // the three units are added at that time, whatever moreunit is. SQL Server accepts
                 // parameters that the text does not reference, so unit 2 and 3 values may be sent
                 // and not used.
-                if (Information.IsNothing(this.cmdinsertintomain2))
+                if (Information.IsNothing(this.Conninsertintomain2) || this.Conninsertintomain2.State != ConnectionState.Open)
                 {
                     this.Conninsertintomain2 = new System.Data.SqlClient.SqlConnection(this.conectstr);
                     this.Conninsertintomain2.Open();
