@@ -203,18 +203,18 @@ SET IDENTITY_INSERT dbo.maindet off
                     this.cmdinsertintomain.CommandText = "INSERT INTO maindet (idfarz) select @idfarz where  not exists (SELECT idfarz FROM maindet where idfarz=@idfarz)";
                 }
                 this.cmdinsertintomain.ExecuteNonQuery();
-                string locald = "";
-                string localf = "";
-                string localg = "";
-                string localid = "";
+                string middet = "";
+                string mcode2 = "";
+                string mcode3 = "";
+                string mcode4 = "";
 
                 // The key is read back by idfarz rather than taken from the insert. When a row for
                 // this idfarz already exists, the insert adds nothing, yet the update and unit
                 // steps still have to target that existing row.
-                Getcodes("maindet", "idfarz", midfarz, false, ref locald, ref localf, ref localg, ref localid);
+                Getcodes("maindet", "idfarz", midfarz, false, ref middet, ref mcode2, ref mcode3, ref mcode4);
                 // An empty key means no maindet row was found for this idfarz. The method then
                 // stops, so no maindet fields or units are written.
-                if (Operators.CompareString(locald, "", false) == 0)
+                if (Operators.CompareString(middet, "", false) == 0)
                 {
                     return;
                 }
@@ -222,11 +222,11 @@ SET IDENTITY_INSERT dbo.maindet off
                 bool local = false;
                 // The row key is appended to the text, while every other value is sent as a
                 // parameter.
-                string text = "Update maindet SET idcompany1=@idcompany1,idcompany2=@idcompany2,idcompany3=@idcompany3,fmodel=@fmodel,fnumdim=@fnumdim,fnum=@fnum,fdep=@fdep,fwid=@fwid,fhig=@fhig,fdarb=@fdarb,fprnum=@fprnum,fratpr_r1=@fratpr_r1,fratpr_r2=@fratpr_r2,fratpr_r3=@fratpr_r3,fratpr_r4=@fratpr_r4,fratpr_r5=@fratpr_r5,frat_gomhor=@frat_gomhor,frat_mandob=@frat_mandob,fpr_byqu_s=@fpr_byqu_s,fservice=@fservice,fchkrased=@fchkrased,ftaxp=@ftaxp,fexpdate=@fexpdate,fpr_spolicy=@fpr_spolicy,fpr_rpolicy=@fpr_rpolicy,fcalcpr_rfromfirst=@fcalcpr_rfromfirst,fqu_tow=@fqu_tow,fser=@fser,fvis=@fvis,falarm_s=@falarm_s,ftxtalarm_s=@ftxtalarm_s,falarm_w=@falarm_w,ftxtalarm_w=@ftxtalarm_w,fpdis_w=@fpdis_w,fprcent_w=@fprcent_w,fefect_w=@fefect_w,fpdis_s1=@fpdis_s1,fpdis_s2=@fpdis_s2,fpdis_s3=@fpdis_s3,fpdis_s4=@fpdis_s4,fpdis_s5=@fpdis_s5,fprcent_s=@fprcent_s,fefect_s=@fefect_s,fpotherdis_w=@fpotherdis_w,fpotherdis_s=@fpotherdis_s,fnote=@fnote,fshowpr_sd_s=@fshowpr_sd_s, fshowpdis_s=@fshowpdis_s, fshowpotherdis_s=@fshowpotherdis_s, fshowpr_sd_w=@fshowpr_sd_w, fshowpdis_w=@fshowpdis_w, fshowpotherdis_w=@fshowpotherdis_w, fshowtaxp=@fshowtaxp,fbounsforqu_s=@fbounsforqu_s where iddet=" + locald;
+                string text = "Update maindet SET idcompany1=@idcompany1,idcompany2=@idcompany2,idcompany3=@idcompany3,fmodel=@fmodel,fnumdim=@fnumdim,fnum=@fnum,fdep=@fdep,fwid=@fwid,fhig=@fhig,fdarb=@fdarb,fprnum=@fprnum,fratpr_r1=@fratpr_r1,fratpr_r2=@fratpr_r2,fratpr_r3=@fratpr_r3,fratpr_r4=@fratpr_r4,fratpr_r5=@fratpr_r5,frat_gomhor=@frat_gomhor,frat_mandob=@frat_mandob,fpr_byqu_s=@fpr_byqu_s,fservice=@fservice,fchkrased=@fchkrased,ftaxp=@ftaxp,fexpdate=@fexpdate,fpr_spolicy=@fpr_spolicy,fpr_rpolicy=@fpr_rpolicy,fcalcpr_rfromfirst=@fcalcpr_rfromfirst,fqu_tow=@fqu_tow,fser=@fser,fvis=@fvis,falarm_s=@falarm_s,ftxtalarm_s=@ftxtalarm_s,falarm_w=@falarm_w,ftxtalarm_w=@ftxtalarm_w,fpdis_w=@fpdis_w,fprcent_w=@fprcent_w,fefect_w=@fefect_w,fpdis_s1=@fpdis_s1,fpdis_s2=@fpdis_s2,fpdis_s3=@fpdis_s3,fpdis_s4=@fpdis_s4,fpdis_s5=@fpdis_s5,fprcent_s=@fprcent_s,fefect_s=@fefect_s,fpotherdis_w=@fpotherdis_w,fpotherdis_s=@fpotherdis_s,fnote=@fnote,fshowpr_sd_s=@fshowpr_sd_s, fshowpdis_s=@fshowpdis_s, fshowpotherdis_s=@fshowpotherdis_s, fshowpr_sd_w=@fshowpr_sd_w, fshowpdis_w=@fshowpdis_w, fshowpotherdis_w=@fshowpotherdis_w, fshowtaxp=@fshowtaxp,fbounsforqu_s=@fbounsforqu_s where iddet=" + middet;
                 // The fields sent here come from the G-prefixed form fields set elsewhere. Numbers
                 // are passed as strings through Conversions.ToString. Both percentage markers are
                 // fixed to "%".
-                updatemaindet(text, "", this.Gidpersonnew, this.Gidpersonnew2, this.Gidpersonnew3, "", "", this.Gfmodel, Conversions.ToString(this.Gnumdim), Conversions.ToString(this.Gnum), Conversions.ToString(this.Gdep), Conversions.ToString(this.Gwid), Conversions.ToString(this.Ghig), Conversions.ToString(this.Gdarb), "", Conversions.ToString(this.Gratpr_r1), Conversions.ToString(this.Gratpr_r2), Conversions.ToString(this.Gratpr_r3), Conversions.ToString(this.Gratpr_r4), Conversions.ToString(this.Gratpr_r5), Conversions.ToString(this.Grat_gomhor), Conversions.ToString(this.Grat_mandob), Conversions.ToString(this.Gfqunit1_max), Conversions.ToString(this.Gfqunit1_min), false, this.Gservice, this.Gchkrased, Conversions.ToString(this.Gtaxp), this.Gexpdate, this.Gpr_spolicy, this.Gpr_rpolicy, false, this.Gqu_tow, local, false, this.Galarm_s, this.Gftxtalarm_s, this.Galarm_w, "", Conversions.ToString(this.Gpdis_w), "%", this.Gefect_w, Conversions.ToString(this.Gpdis_s1), Conversions.ToString(this.Gpdis_s2), Conversions.ToString(this.Gpdis_s3), Conversions.ToString(this.Gpdis_s4), Conversions.ToString(this.Gpdis_s5), "%", this.Gefect_s, Conversions.ToString(this.Gpotherdis_w), Conversions.ToString(this.Gpotherdis_s), this.Gfnote, this.Gshowpr_sd_s, this.Gshowpdis_s, this.Gshowpotherdis_s, this.Gshowpr_sd_w, this.Gshowpdis_w, this.Gshowpotherdis_w, this.Gshowtaxp, false, idbranch, locald, idprogramitems);
+                updatemaindet(text, "", this.Gidpersonnew, this.Gidpersonnew2, this.Gidpersonnew3, "", "", this.Gfmodel, Conversions.ToString(this.Gnumdim), Conversions.ToString(this.Gnum), Conversions.ToString(this.Gdep), Conversions.ToString(this.Gwid), Conversions.ToString(this.Ghig), Conversions.ToString(this.Gdarb), "", Conversions.ToString(this.Gratpr_r1), Conversions.ToString(this.Gratpr_r2), Conversions.ToString(this.Gratpr_r3), Conversions.ToString(this.Gratpr_r4), Conversions.ToString(this.Gratpr_r5), Conversions.ToString(this.Grat_gomhor), Conversions.ToString(this.Grat_mandob), Conversions.ToString(this.Gfqunit1_max), Conversions.ToString(this.Gfqunit1_min), false, this.Gservice, this.Gchkrased, Conversions.ToString(this.Gtaxp), this.Gexpdate, this.Gpr_spolicy, this.Gpr_rpolicy, false, this.Gqu_tow, local, false, this.Galarm_s, this.Gftxtalarm_s, this.Galarm_w, "", Conversions.ToString(this.Gpdis_w), "%", this.Gefect_w, Conversions.ToString(this.Gpdis_s1), Conversions.ToString(this.Gpdis_s2), Conversions.ToString(this.Gpdis_s3), Conversions.ToString(this.Gpdis_s4), Conversions.ToString(this.Gpdis_s5), "%", this.Gefect_s, Conversions.ToString(this.Gpotherdis_w), Conversions.ToString(this.Gpotherdis_s), this.Gfnote, this.Gshowpr_sd_s, this.Gshowpdis_s, this.Gshowpotherdis_s, this.Gshowpr_sd_w, this.Gshowpdis_w, this.Gshowpotherdis_w, this.Gshowtaxp, false, idbranch, middet, idprogramitems);
                 // The units connection is kept open, just like the main one. All parameters for
                 // the three units are added at that time, whatever moreunit is. SQL Server accepts
                 // parameters that the text does not reference, so unit 2 and 3 values may be sent
@@ -293,7 +293,7 @@ SET IDENTITY_INSERT dbo.maindet off
                 this.cmdinsertintomain2.CommandText = text2;
                 // The prices come from the mpr_ fields, not from this method's arguments, so they
                 // must be set before the call.
-                this.cmdinsertintomain2.Parameters["@iddet"].Value = locald;
+                this.cmdinsertintomain2.Parameters["@iddet"].Value = middet;
                 this.cmdinsertintomain2.Parameters["@idprogramitems"].Value = idprogramitems;
                 this.cmdinsertintomain2.Parameters["@idunit"].Value = "1";
                 this.cmdinsertintomain2.Parameters["@funit"].Value = munit1;
@@ -354,7 +354,7 @@ SET IDENTITY_INSERT dbo.maindet off
                 // The caller's iddet changes only when firetxtiddetchang is 1 and every step above
                 // succeeded. In all other cases it keeps the value passed in.
                 if (firetxtiddetchang == 1)
-                    iddet = locald;
+                    iddet = middet;
             }
             catch (Exception localException)
             {
