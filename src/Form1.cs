@@ -275,21 +275,21 @@ SET IDENTITY_INSERT dbo.maindet off
                 // Each SELECT writes its unit only when no row with that iddet and idunit exists
                 // yet. Running this again for the same item adds nothing and does not overwrite
                 // existing units.
-                string text2 = "INSERT INTO mainunits (iddet,idunit,funit,fEunit,fbkg,fwight,fpr_r1,fpr_r2,fpr_r3,fpr_market,fpr_r4,fpr_r5) \r\n                                                             select @iddet,@idunit,@funit,@fEunit,@fbkg,@fwightun1,@mpr_r1un1,@mpr_r2un1,@mpr_r3un1,@mpr_marketun1,@mpr_r4un1,@mpr_r5un1 where  not exists (SELECT iddet,idunit FROM mainunits where iddet=@iddet and idunit=@idunit)";
+                string unitstext = "INSERT INTO mainunits (iddet,idunit,funit,fEunit,fbkg,fwight,fpr_r1,fpr_r2,fpr_r3,fpr_market,fpr_r4,fpr_r5) \r\n                                                             select @iddet,@idunit,@funit,@fEunit,@fbkg,@fwightun1,@mpr_r1un1,@mpr_r2un1,@mpr_r3un1,@mpr_marketun1,@mpr_r4un1,@mpr_r5un1 where  not exists (SELECT iddet,idunit FROM mainunits where iddet=@iddet and idunit=@idunit)";
                 // moreunit picks how many units are written. A value of 1 or less writes unit 1
                 // only, 2 writes units 1 and 2, and 3 or more writes all three. The unit numbers
                 // are fixed as "1", "2" and "3".
                 if (moreunit > 1)
                 {
-                    text2 += " UNION ALL Select @iddet,@idunit2,@funit2,@fEunit2,@fbkg2,@fwightun2,@mpr_r1un2,@mpr_r2un2,@mpr_r3un2,@mpr_marketun2,@mpr_r4un2,@mpr_r5un2  where  Not exists (Select iddet, idunit FROM mainunits where iddet=@iddet And idunit=@idunit2)";
+                    unitstext += " UNION ALL Select @iddet,@idunit2,@funit2,@fEunit2,@fbkg2,@fwightun2,@mpr_r1un2,@mpr_r2un2,@mpr_r3un2,@mpr_marketun2,@mpr_r4un2,@mpr_r5un2  where  Not exists (Select iddet, idunit FROM mainunits where iddet=@iddet And idunit=@idunit2)";
                 }
 
                 if (moreunit > 2)
                 {
-                    text2 += " UNION ALL Select @iddet,@idunit3,@funit3,@fEunit3,@fbkg3,@fwightun3,@mpr_r1un3,@mpr_r2un3,@mpr_r3un3,@mpr_marketun3,@mpr_r4un3,@mpr_r5un3  where  Not exists (Select iddet, idunit FROM mainunits where iddet=@iddet And idunit=@idunit3)";
+                    unitstext += " UNION ALL Select @iddet,@idunit3,@funit3,@fEunit3,@fbkg3,@fwightun3,@mpr_r1un3,@mpr_r2un3,@mpr_r3un3,@mpr_marketun3,@mpr_r4un3,@mpr_r5un3  where  Not exists (Select iddet, idunit FROM mainunits where iddet=@iddet And idunit=@idunit3)";
                 }
 
-                this.cmdinsertintomain2.CommandText = text2;
+                this.cmdinsertintomain2.CommandText = unitstext;
                 // The prices come from the mpr_ fields, not from this method's arguments, so they
                 // must be set before the call.
                 this.cmdinsertintomain2.Parameters["@iddet"].Value = middet;
