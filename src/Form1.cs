@@ -163,8 +163,8 @@ namespace WindowsApplication1
                 }
 
                 // The connection and command are created once and kept in fields, so every later
-                // call reuses them while the connection stays open. Parameters are added here, and
-                // @minputiddet on the first call with chkenteriddet checked. Later calls only
+                // call reuses them while the connection stays open. @idfarz is added here, and
+                // @minputiddet by the first call with chkenteriddet checked. Later calls only
                 // change values and CommandText.
                 if (Information.IsNothing(this.Conninsertintomain) || this.Conninsertintomain.State != ConnectionState.Open)
                 {
@@ -175,8 +175,6 @@ namespace WindowsApplication1
                     // seconds.
                     this.cmdinsertintomain.CommandTimeout = 300;
                     this.cmdinsertintomain.Parameters.Add("@idfarz", SqlDbType.VarChar);
-                    if (this.chkenteriddet.Checked)
-                        this.cmdinsertintomain.Parameters.Add("@minputiddet", SqlDbType.VarChar);
                 }
                 this.cmdinsertintomain.Parameters["@idfarz"].Value = midfarz;
 
